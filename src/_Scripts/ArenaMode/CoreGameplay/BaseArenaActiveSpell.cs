@@ -1,13 +1,7 @@
-using _Scripts.ArenaMode.Input;
-using _Scripts.ArenaMode.PVE;
-using _Scripts.ArenaMode.UI;
-using _Scripts.ArenaMode.Utility;
 using FishNet.Managing;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
-using FishNet.Serializing.Helping;
 using FishNet.Transporting;
-using ScriptableObjectArchitecture;
 using UnityEngine;
 
 namespace ArenaMode.CoreGameplay

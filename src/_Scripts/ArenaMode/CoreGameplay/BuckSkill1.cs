@@ -1,6 +1,4 @@
 using System;
-using _Scripts.ArenaMode.PVE;
-using _Scripts.ArenaMode.UI;
 using ArenaMode;
 using Cysharp.Threading.Tasks;
 using FishNet.Object;

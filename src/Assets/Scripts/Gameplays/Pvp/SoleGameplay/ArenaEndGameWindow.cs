@@ -1,4 +1,3 @@
-using Doozy.Runtime.Reactor;
 using Doozy.Runtime.Signals;
 using Helper.Singleton;
 using UltimateGameKit.Content;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using CombatSystem.Core;
-using Doozy.Runtime.Reactor;
 using Game.UI;
 using TMPro;
 using UnityEngine;

@@ -1,8 +1,6 @@
 using System;
-using Doozy.Runtime.Reactor;
 using deVoid.UIFramework;
 using Doozy.Runtime.Signals;
-using DoozyUI;
 using Helper.Singleton;
 using TMPro;
 using UltimateGameKit.Content;

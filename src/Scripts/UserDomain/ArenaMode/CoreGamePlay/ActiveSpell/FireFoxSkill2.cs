@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using FishNet.Object;
-using FishNet.Serializing;
 using UnityEngine;
 
 namespace ArenaMode.CoreGameplay

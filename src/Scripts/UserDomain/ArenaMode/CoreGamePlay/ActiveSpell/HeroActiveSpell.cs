@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using FishNet.Object;
-using FishNet.Serializing;
 using UnityEngine;
 
 namespace ArenaMode.CoreGameplay

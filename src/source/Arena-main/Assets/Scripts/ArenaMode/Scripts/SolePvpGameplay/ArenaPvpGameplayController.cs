@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ArenaMode.CoreGameplay;
 using ArenaMode.SolePvpGameplay;
-using Core.Gameplay.AudioSystems;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using Doozy.Runtime.Signals;
