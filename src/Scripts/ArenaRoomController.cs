@@ -157,8 +157,9 @@ namespace ArenaMode
 
         public virtual async Task<AuthenticatorExecuteResult> ValidateToken(string token)
         {
-            int userId = -1;
-            bool result = true;
+            int userId = await Backend.SignInService.GetUserIdAsync(token) ?? -1;
+            bool result = userId != -1;
+            await UniTask.WaitUntil(() => gameData != null);
             return new AuthenticatorExecuteResult(result, userId);
         }
 

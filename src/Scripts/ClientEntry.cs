@@ -14,7 +14,7 @@ namespace ArenaMode
 
         void Awake()
         {
-
+            InitializeAsClient();
         }
 
         protected virtual void InitializeAsClient()

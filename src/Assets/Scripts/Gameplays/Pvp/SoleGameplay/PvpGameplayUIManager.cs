@@ -33,6 +33,7 @@ namespace ArenaMode.SolePvpGameplay
         {
             PvpGameplayEventManager.pvpGameplayEventDispatcher.RegisterListener(PvpGameplayEventID.OpenWindow, OnOpenWindow);
             PvpGameplayEventManager.pvpGameplayEventDispatcher.RegisterListener(PvpGameplayEventID.CloseWindow, OnCloseWindow);
+            Initialize();
         }
 
         private void OnDestroy()

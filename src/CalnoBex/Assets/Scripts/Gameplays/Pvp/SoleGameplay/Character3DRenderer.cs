@@ -61,10 +61,10 @@ namespace ArenaMode.SolePvpGameplay
             }
             
             RuntimeAnimatorController characterAnimatorController = await graphicLoader.LoadAnimatorAsync(animatorCode);
-            characterModel.TryGetComponent(out Animator anim);
+            currentCharacter.TryGetComponent(out Animator anim);
             if (characterAnimatorController != null && anim == null)
             {
-                anim = characterModel.AddComponent<Animator>();
+                anim = currentCharacter.AddComponent<Animator>();
             }
             anim.runtimeAnimatorController = characterAnimatorController;
             

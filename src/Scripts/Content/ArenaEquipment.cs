@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace ArenaMode.CoreGameplay
+{
+    public class ArenaEquipment : MonoBehaviour, IEquipment
+    {
+    }
+}

@@ -1,0 +1,56 @@
+// Stand-in for the game's backend servers: match and sign-in services reading the folder named by ARENA_BACKEND_DATA.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+using System.Threading.Tasks;
+
+namespace Backend
+{
+    public class Match
+    {
+        public int game_id;
+        public List<MatchPlayer> players;
+    }
+
+    public class MatchPlayer
+    {
+        public int user_id;
+        public string name;
+        public string hero;
+        public int hero_skin;
+        public string weapon;
+        public bool bot;
+    }
+
+    public static class MatchService
+    {
+        public static async Task<Match> GetMatchAsync(int gameId)
+        {
+            Match match = await BackendData.ReadAsync<Match>(Path.Combine("matches", gameId + ".json"));
+            if (match != null) match.game_id = gameId;
+            return match;
+        }
+    }
+
+    public static class SignInService
+    {
+        public static async Task<int?> GetUserIdAsync(string token)
+        {
+            Dictionary<string, int> tokens = await BackendData.ReadAsync<Dictionary<string, int>>("tokens.json");
+            return token != null && tokens != null && tokens.TryGetValue(token, out int userId) ? userId : null;
+        }
+    }
+
+    internal static class BackendData
+    {
+        private static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
+
+        internal static async Task<T> ReadAsync<T>(string file) where T : class
+        {
+            string folder = Environment.GetEnvironmentVariable("ARENA_BACKEND_DATA");
+            if (string.IsNullOrEmpty(folder) || !File.Exists(Path.Combine(folder, file))) return null;
+            return JsonSerializer.Deserialize<T>(await File.ReadAllTextAsync(Path.Combine(folder, file)), options);
+        }
+    }
+}

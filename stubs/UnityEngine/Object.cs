@@ -1,0 +1,337 @@
+// Stand-in for UnityEngine (engine object model); not Unity's code.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+    public class Object
+    {
+        internal string nm = "";
+        internal bool dead;
+
+        public string name
+        {
+            get => this is Component c ? c.go.nm : nm;
+            set { if (this is Component c) c.go.nm = value; else nm = value; }
+        }
+
+        static bool Gone(Object o) => o is null || o.dead;
+        public static bool operator ==(Object a, Object b) => Gone(a) ? Gone(b) : (object)a == b;
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public static implicit operator bool(Object exists) => !Gone(exists);
+        public override bool Equals(object other) => ReferenceEquals(this, other);
+        public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
+
+        public static void Destroy(Object obj) { if (obj) EngineLoop.doomed.Add(obj); }
+        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, (position, rotation));
+
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            var r = new List<T>();
+            foreach (var g in EngineLoop.objs)
+                if (g.Act)
+                {
+                    if (g is T x) r.Add(x);
+                    foreach (var c in g.comps) if (c is T y) r.Add(y);
+                }
+            return r.ToArray();
+        }
+
+        static T Clone<T>(T o, Transform parent, (Vector3 pos, Quaternion rot)? pose) where T : Object
+        {
+            var src = o as GameObject ?? (o as Component)?.go;
+            if (src is null) return (T)o.MemberwiseClone();
+            var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            var pairs = new List<Component>();
+            var root = Copy(src, map, pairs);
+            root.nm = src.nm + "(Clone)";
+            foreach (var c in pairs) CopyFields(c, map[c], c.GetType(), map);
+            var t = root.transform;
+            if (parent is not null) { t.p = parent; parent.ch.Add(t); }
+            else { t.lp = src.transform.position; t.lr = src.transform.rotation; }
+            if (pose is { } p) { t.position = p.pos; t.rotation = p.rot; }
+            root.Own(parent is null || parent.go.scene);
+            if (root.Live) root.Activate(true);
+            return (T)map[o];
+        }
+
+        static GameObject Copy(GameObject s, Dictionary<object, object> map, List<Component> pairs)
+        {
+            var g = new GameObject(s.nm, (Transform)Activator.CreateInstance(s.transform.GetType()), false) { on = s.on, layer = s.layer };
+            map[s] = g;
+            foreach (var c in s.comps)
+            {
+                Component d = g.transform;
+                if (c is not Transform) { d = (Component)Activator.CreateInstance(c.GetType(), true); d.go = g; g.comps.Add(d); }
+                d.en = c.en; map[c] = d; pairs.Add(c);
+            }
+            foreach (var ch in s.transform.ch)
+            {
+                var k = Copy(ch.go, map, pairs).transform;
+                k.p = g.transform; g.transform.ch.Add(k);
+            }
+            return g;
+        }
+
+        // Unity-like serialization: public or [SerializeField] fields, no delegates; references into the tree remapped.
+        static void CopyFields(object a, object b, Type t, Dictionary<object, object> map)
+        {
+            for (; t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
+                    {
+                        var v = Val(f.GetValue(a), map);
+                        if (v != Skip) f.SetValue(b, v);
+                    }
+        }
+
+        static readonly object Skip = new object();
+
+        static object Val(object v, Dictionary<object, object> map)
+        {
+            object E(object x) { x = Val(x, map); return x == Skip ? null : x; }
+            switch (v)
+            {
+                case null: return null;
+                case Object o: return map.TryGetValue(o, out var m) ? m : o;
+                case string: return v;
+                case Array a:
+                    var r = (Array)a.Clone();
+                    for (int i = 0; i < a.Length; i++) r.SetValue(E(a.GetValue(i)), i);
+                    return r;
+                case IList l when v.GetType().IsGenericType:
+                    var n = (IList)Activator.CreateInstance(v.GetType());
+                    foreach (var e in l) n.Add(E(e));
+                    return n;
+            }
+            var t = v.GetType();
+            if (t.IsValueType) return v;
+            if (!t.IsDefined(typeof(SerializableAttribute), false) || t.Namespace?.StartsWith("System") == true) return Skip;
+            var c = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+            CopyFields(v, c, t, map);
+            return c;
+        }
+    }
+
+    public class Component : Object
+    {
+        internal GameObject go;
+        internal bool en = true, awoken, started;
+        public GameObject gameObject => go;
+        public Transform transform => go.transform;
+        public T GetComponent<T>() => go.GetComponent<T>();
+        public T[] GetComponents<T>() => go.GetComponents<T>();
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
+        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
+        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
+    }
+
+    public class Behaviour : Component
+    {
+        public bool enabled
+        {
+            get => en;
+            set
+            {
+                if (en == value) return;
+                en = value;
+                if (awoken && go.Live) EngineLoop.Send(this, value ? "OnEnable" : "OnDisable");
+            }
+        }
+    }
+
+    public class MonoBehaviour : Behaviour { }
+
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> comps = new();
+        internal bool on = true, scene;
+        public int layer;
+        public Transform transform { get; private set; }
+
+        public GameObject(string name = "New Game Object") : this(name, new Transform(), true) { }
+
+        internal GameObject(string name, Transform t, bool inScene)
+        {
+            EngineLoop.Use();
+            nm = name; transform = t; t.go = this; comps.Add(t);
+            if (inScene) Own(true);
+        }
+
+        public GameObject gameObject => this;
+        public bool activeSelf => on;
+        public bool activeInHierarchy => Live;
+        internal bool Act => on && (transform.p is null || transform.p.go.Act);
+        internal bool Live => scene && Act;
+
+        public void SetActive(bool value)
+        {
+            if (on == value) return;
+            bool was = Live;
+            on = value;
+            if (Live != was) Activate(!was);
+        }
+
+        internal void Activate(bool up)
+        {
+            foreach (var c in comps.ToArray())
+            {
+                if (Live != up) return;
+                if (c.dead || c is not MonoBehaviour) continue;
+                if (up)
+                {
+                    if (!c.awoken) { c.awoken = true; EngineLoop.Send(c, "Awake"); }
+                    if (c.en) EngineLoop.Send(c, "OnEnable");
+                }
+                else if (c.awoken && c.en) EngineLoop.Send(c, "OnDisable");
+            }
+            foreach (var t in transform.ch.ToArray()) if (t.go.on) t.go.Activate(up);
+        }
+
+        internal void Own(bool inScene)
+        {
+            if (scene != inScene)
+            {
+                scene = inScene;
+                if (inScene) EngineLoop.objs.Add(this); else EngineLoop.objs.Remove(this);
+            }
+            foreach (var t in transform.ch) t.go.Own(inScene);
+        }
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+        public Component AddComponent(Type componentType)
+        {
+            foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                if (!r.type.IsAbstract && comps.Find(r.type.IsInstanceOfType) is null) AddComponent(r.type);
+            if (componentType == typeof(RectTransform)) return transform as RectTransform ?? ToRect();
+            var c = (Component)Activator.CreateInstance(componentType, true);
+            c.go = this;
+            comps.Add(c);
+            if (Live && c is MonoBehaviour)
+            {
+                c.awoken = true;
+                EngineLoop.Send(c, "Awake");
+                if (c.en) EngineLoop.Send(c, "OnEnable");
+            }
+            return c;
+        }
+
+        RectTransform ToRect()
+        {
+            var o = transform;
+            var r = new RectTransform { go = this, p = o.p, ch = o.ch, lp = o.lp, lr = o.lr };
+            if (o.p is not null) o.p.ch[o.p.ch.IndexOf(o)] = r;
+            foreach (var c in o.ch) c.p = r;
+            comps[0] = transform = r;
+            o.dead = true;
+            return r;
+        }
+
+        public T GetComponent<T>() => GetComponents<T>().FirstOrDefault();
+        public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
+        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
+
+        public bool TryGetComponent<T>(out T component)
+        {
+            component = GetComponent<T>();
+            return component != null;
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            var l = new List<T>();
+            Collect(l, includeInactive);
+            return l.ToArray();
+        }
+
+        void Collect<T>(List<T> l, bool all)
+        {
+            if (!all && !Act) return;
+            foreach (var c in comps) if (c is T t) l.Add(t);
+            foreach (var k in transform.ch) k.go.Collect(l, all);
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            for (var t = transform; t is not null; t = t.p)
+                if (t.go.GetComponent<T>() is T c) return c;
+            return default;
+        }
+    }
+
+    public class Transform : Component
+    {
+        internal Transform p;
+        internal List<Transform> ch = new();
+        [SerializeField] internal Vector3 lp;
+        [SerializeField] internal Quaternion lr = Quaternion.identity;
+
+        public Transform parent { get => p; set => SetParent(value); }
+        public Vector3 localPosition { get => lp; set => lp = value; }
+        public Quaternion localRotation { get => lr; set => lr = value; }
+        public Vector3 position
+        {
+            get => p is null ? lp : p.position + p.rotation * lp;
+            set => lp = p is null ? value : Quaternion.Inverse(p.rotation) * (value - p.position);
+        }
+        public Quaternion rotation
+        {
+            get => p is null ? lr : p.rotation * lr;
+            set => lr = p is null ? value : Quaternion.Inverse(p.rotation) * value;
+        }
+        public Vector3 forward => rotation * Vector3.forward;
+        public int childCount => ch.Count;
+        public Transform GetChild(int index) => ch[index];
+
+        public void SetAsLastSibling()
+        {
+            if (p?.ch.Remove(this) == true) p.ch.Add(this);
+        }
+
+        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
+        {
+            lp = localPosition;
+            lr = localRotation;
+        }
+
+        public void SetParent(Transform parent, bool worldPositionStays = true)
+        {
+            var (pos, rot) = (position, rotation);
+            bool was = go.Live;
+            p?.ch.Remove(this);
+            p = parent;
+            parent?.ch.Add(this);
+            if (parent is not null && parent.go.scene != go.scene) go.Own(parent.go.scene);
+            if (worldPositionStays) { position = pos; rotation = rot; }
+            if (go.Live != was) go.Activate(!was);
+        }
+    }
+
+    public sealed class RectTransform : Transform
+    {
+        public Vector2 sizeDelta, anchorMin = new Vector2(.5f, .5f), anchorMax = new Vector2(.5f, .5f), pivot = new Vector2(.5f, .5f);
+        public Vector2 anchoredPosition { get => lp; set => lp = new Vector3(value.x, value.y, lp.z); }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public class SpaceAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        internal Type type;
+        public RequireComponent(Type requiredComponent) => type = requiredComponent;
+    }
+}
