@@ -32,7 +32,7 @@ namespace ArenaMode.CoreGameplay
             base.SetActive(value);
             if (SpellOwner is Component owner && owner.TryGetComponent(out CharacterBulletBarHandler bulletBar))
             {
-                bulletBar.ShowBulletBar(value, value ? this : null);
+                bulletBar.ShowBulletBar(value, this);
                 SetBullet(currentBullet);
             }
         }
