@@ -46,11 +46,12 @@ namespace Backend
     {
         private static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
 
-        internal static async Task<T> ReadAsync<T>(string file) where T : class
+        // Completes at once: a read finishing on a pool thread would land on a frame that depends on the machine's load.
+        internal static Task<T> ReadAsync<T>(string file) where T : class
         {
             string folder = Environment.GetEnvironmentVariable("ARENA_BACKEND_DATA");
-            if (string.IsNullOrEmpty(folder) || !File.Exists(Path.Combine(folder, file))) return null;
-            return JsonSerializer.Deserialize<T>(await File.ReadAllTextAsync(Path.Combine(folder, file)), options);
+            if (string.IsNullOrEmpty(folder) || !File.Exists(Path.Combine(folder, file))) return Task.FromResult<T>(null);
+            return Task.FromResult(JsonSerializer.Deserialize<T>(File.ReadAllText(Path.Combine(folder, file)), options));
         }
     }
 }

@@ -259,6 +259,7 @@ namespace ArenaMode.SolePvpGameplay
 
             var timeElapse = (TimeUtil.ToTimestampSeconds(DateTime.UtcNow) - startTimeServer) / 1000f;
             
+            if (ownerPlayer == null) return;
             ShowStartWindow(ownerPlayer.PlayerID, gameData, currentStartCountdown - timeElapse);
         }
 
