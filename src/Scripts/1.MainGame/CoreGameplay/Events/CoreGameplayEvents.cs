@@ -120,5 +120,11 @@ namespace Helper.Math
         {
             return UnityEngine.Random.Range(min, max);
         }
+
+        // Whether the position lies within the area's bounds seen from above (height ignored).
+        public static bool IsInsideOXZ(UnityEngine.Bounds area, UnityEngine.Vector3 position)
+        {
+            return position.x >= area.min.x && position.x <= area.max.x && position.z >= area.min.z && position.z <= area.max.z;
+        }
     }
 }

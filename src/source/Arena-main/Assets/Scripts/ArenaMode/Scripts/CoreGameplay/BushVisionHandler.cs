@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Helper.Math;
 using UnityEngine;
 
 namespace ArenaMode.CoreGameplay
@@ -38,8 +39,7 @@ namespace ArenaMode.CoreGameplay
         private void Update()
         {
             Vector3 position = transform.position;
-            Collider bush = bushes.FirstOrDefault(b => b != null && b.bounds.min.x <= position.x && position.x <= b.bounds.max.x
-                && b.bounds.min.z <= position.z && position.z <= b.bounds.max.z);
+            Collider bush = bushes.FirstOrDefault(b => b != null && MathHelper.IsInsideOXZ(b.bounds, position));
             if (bush == currentBush) return;
 
             currentBush = bush;

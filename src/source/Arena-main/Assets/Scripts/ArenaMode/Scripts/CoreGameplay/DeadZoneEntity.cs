@@ -1,4 +1,5 @@
 using System.Linq;
+using Helper.Math;
 using UnityEngine;
 
 namespace ArenaMode.CoreGameplay
@@ -17,7 +18,7 @@ namespace ArenaMode.CoreGameplay
         {
             Bounds area = GetComponent<BoxCollider>().bounds;
             var victims = AGameController.Instance.FilterEntity(entity => entity is IArenaCharacter character
-                && !character.IsDead() && Inside(area, entity.Transform.Position)).ToList();
+                && !character.IsDead() && MathHelper.IsInsideOXZ(area, entity.Transform.Position)).ToList();
 
             foreach (IArenaCharacter victim in victims)
             {
@@ -25,11 +26,6 @@ namespace ArenaMode.CoreGameplay
                 CoreGamePlayEventManager.coreGameplayEventDispatcher.PostEvent(CoreGameplayEventID.EntityTakeDamage,
                     new TakeDamageData(this, victim, lethalDamage, false, false));
             }
-        }
-
-        private static bool Inside(Bounds area, Vector3 position)
-        {
-            return position.x >= area.min.x && position.x <= area.max.x && position.z >= area.min.z && position.z <= area.max.z;
         }
     }
 }
