@@ -75,13 +75,15 @@ namespace Arena.Tests
             var buck = Play("Buck Ly", V(0, 0), V(0, 5), V(0, 2.5f));
             var gun = (RangeAttackSpell)buck.GetNormalAttackSpell();
             Aim(scene.AttackControl, 0, 1);
+            StepUntil(() => gun.currentBullet == 2, 10);
+            float shot = Time.time;
             StepUntil(() => Vfx("BulletHit") == 1, 20);
-            Assert.Equal(2, gun.currentBullet);
             Wait(500);
             Assert.Empty(All<ArenaProjectile>());
             AssertHit(1200 - All<LevelCrateProp>().Single().CurrentHP, 240);
             Assert.Equal(3000, Hp(Hero(2)));
             StepUntil(() => gun.currentBullet == 3, 40);
+            Assert.Equal(1.5f, Time.time - shot, 3);
         }
 
         [Fact]
@@ -167,7 +169,7 @@ namespace Arena.Tests
             scene.Tap(scene.SpellControls[1]);
             Wait(600);
             Assert.Equal(1260, bufeno.Attributes.CurrentVirtualHP, 2);
-            Assert.InRange(Hero(2).Transform.Position.x, 4.5f, 5.5f);
+            Assert.Equal(5, Hero(2).Transform.Position.x, 3);
             Assert.Equal(-4, Hero(3).Transform.Position.x);
             Wait(3000);
             Assert.Equal(0, bufeno.Attributes.CurrentVirtualHP);
@@ -218,7 +220,7 @@ namespace Arena.Tests
             Wait(500);
             Assert.Equal(364, Stat(fox, CharacterStatType.ATK), 3);
             Assert.Equal(3000 - 564, Hp(Hero(2)));
-            Assert.InRange(Hero(2).Transform.Position.x, 4.5f, 5.5f);
+            Assert.Equal(5, Hero(2).Transform.Position.x, 3);
             Assert.Equal((3600f, 7f), (Hp(Hero(3)), Hero(3).Transform.Position.x));
             Assert.Equal((1200f, 2800f), (All<LevelCrateProp>().Single().CurrentHP, Hp(fox)));
             Wait(4000);

@@ -30,7 +30,7 @@ namespace ArenaMode.CoreGameplay
 
         public void Refresh(float deltaTime)
         {
-            OnRefresh(deltaTime);
+            OnRefresh(IsPermanent ? deltaTime : Mathf.Min(deltaTime, remainTime));
             if (IsPermanent) return;
             remainTime -= deltaTime;
             if (remainTime <= 0f) target.RemoveBuff(this);

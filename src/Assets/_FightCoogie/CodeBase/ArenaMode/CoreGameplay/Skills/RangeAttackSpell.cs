@@ -12,7 +12,7 @@ namespace ArenaMode.CoreGameplay
 
         protected RangeAttackSpellData rangeAttackData;
         [SyncVar] public int currentBullet;
-        protected int currentReloadTime;
+        protected float currentReloadTime;
 
         public override void LoadSpellData(IArenaSpellData spellData)
         {
@@ -46,7 +46,7 @@ namespace ArenaMode.CoreGameplay
         {
             if (currentBullet < rangeAttackData.maxBullet)
             {
-                currentReloadTime += (int)(delta * 1000f);
+                currentReloadTime += delta * 1000f;
                 if (currentReloadTime >= rangeAttackData.reloadDuration)
                 {
                     currentReloadTime = 0;
