@@ -44,9 +44,10 @@ namespace Arena.Tests
         }
 
         [Fact]
-        public void MatchWaitsTenSecondsForPlayersPlaysAfterTheIntroAndTheLastHeroAliveWins()
+        public void MatchWaitsTenSecondsForAHumanWhoNeverComesPlaysAfterTheIntroAndTheLastHeroAliveWins()
         {
-            Start();
+            Match("1:Ly", "2:FireFox:bot", "3:Buck");
+            Start(options: new ArenaSceneOptions { SpawnPoints = new[] { new Vector3(-2, 0, 0), new Vector3(2, 0, 0), new Vector3(0, 0, 4) } });
             StepUntil(() => State == GameState.WaitForPlayer);
             Assert.Equal(new Vector3(-2, 0, 0), Hero(1).Transform.Position);
             Assert.Equal(new Vector3(2, 0, 0), Hero(2).Transform.Position);
@@ -58,6 +59,7 @@ namespace Arena.Tests
             Assert.InRange((Time.frameCount - frame) * EngineLoop.FrameTime, 5.1f, 5.4f);
             Assert.True(Hero(2).IsActivated);
 
+            Damage(Hero(1), Hero(3), 1e6f);
             Damage(Hero(1), Hero(2), 1e6f);
             Assert.Equal(GameState.SuccessfulEnded, State);
             Assert.Equal("1", Text(scene.EndWindow, "textTop"));
@@ -139,7 +141,7 @@ namespace Arena.Tests
         }
 
         [Fact]
-        public void JoiningPlayerFocusesOwnHeroColoursTheOthersAndStillWaits()
+        public void JoiningPlayerFocusesOwnHeroColoursTheOthersAndItsReadyReportStartsTheIntro()
         {
             Start();
             StepUntil(() => Hero(2) != null && Text(Hero(2), "textUserName") == "P2");
@@ -152,7 +154,8 @@ namespace Arena.Tests
             Assert.Equal(Blue, Named<Image>(Named<HpFillerBar>(Hero(1), "hpBar"), "filler").color);
             Assert.Equal(Red, Named<Image>(Named<HpFillerBar>(Hero(2), "hpBar"), "filler").color);
             Assert.True(Named<CharacterHeadUI>(Hero(1), "HeadUI").gameObject.activeSelf && Named<CharacterHeadUI>(Hero(2), "HeadUI").gameObject.activeSelf);
-            Assert.Equal(GameState.WaitForPlayer, State);
+            StepUntil(() => State == GameState.BeginPlay, 5);
+            Assert.True(Time.time < 1f);
         }
 
         [Fact]

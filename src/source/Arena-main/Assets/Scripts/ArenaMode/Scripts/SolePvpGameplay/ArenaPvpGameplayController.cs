@@ -736,7 +736,7 @@ namespace ArenaMode.SolePvpGameplay
                 }
             }
 
-            ServerRpcRequestPlayerReady(player);
+            ServerRpcRequestPlayerReady(player, LocalConnection);
         }
 
         private void SyncPlayersNameBar()
