@@ -92,6 +92,7 @@ namespace ArenaMode
         float MaxHP { get; }
         bool PreventBulletGoThrough { get; }
         string PowerUpId { get; }
+        float Radius { get; }
     }
 
     public interface IPowerUpEntityData

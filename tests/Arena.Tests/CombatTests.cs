@@ -242,21 +242,16 @@ namespace Arena.Tests
         [Fact]
         public void LevelPropPartsPlaceAnimateAndCopyColliders()
         {
-            // the map's crate made of the level-prop parts, registered before the level is built
-            Match("1:FireFox", "2:Ly:bot");
-            Start(options: new ArenaSceneOptions { SpawnPoints = new[] { V(0, 0), V(-9, 0) }, Crates = new[] { V(3, 0) } });
-            var crate = ArenaSceneBuilder.Node<LevelCrateProp>("Crate", null);
-            crate.gameObject.AddComponent<LevelPropTransform>();
-            crate.gameObject.AddComponent<LevelPropColliderController>();
-            ArenaSceneBuilder.Node<SphereCollider>("Collider", crate).gameObject.AddComponent<EntityColliderDetector>();
-            Resources.Add("MapProps/Crate", crate.gameObject);
-            StepUntil(() => State == GameState.Playing);
-            var fox = Hero(1);
+            // the map's crate: level-prop parts, its collider sized by the content and copied onto the prop
+            var fox = Play("FireFox Ly", V(0, 0), V(-9, 0), V(3, 0));
+            var prop = All<LevelCrateProp>().Single();
+            Assert.IsType<LevelPropTransform>(prop.Transform);
+            Assert.Equal((V(3, 0), 0.7f), (prop.Transform.Position, ((SphereCollider)prop.EntityCollider.ColliderDetector.GetCollider()).radius));
+            Assert.IsType<SphereCollider>(prop.GetComponents<Collider>().Single());
             scene.Tap(scene.AttackControl);
             Wait(500);
             var animator = fox.GetComponent<LevelPropAnimator>().Animator;
             Assert.Equal((true, 1.1f), (animator.GetBool("attack"), animator.GetFloat("attack_speed")));
-            var prop = All<LevelCrateProp>().Single();
             AssertHit(1200 - prop.CurrentHP, 280);
             var parts = prop.EntityCollider;
             parts.SetColliderSize(new ColliderSize { size = new Vector3(2, 1, 2) });
@@ -265,6 +260,10 @@ namespace Arena.Tests
             EngineLoop.Step();
             Assert.IsType<SphereCollider>(prop.GetComponents<Collider>().Single());
             Assert.IsType<SphereCollider>(parts.ColliderDetector.GetCollider());
+            CoreGamePlayEventManager.coreGameplayEventDispatcher.PostEvent(CoreGameplayEventID.EntityTakeDamage, new TakeDamageData(fox, prop, 1000, false, false));
+            EngineLoop.Step();
+            Assert.Empty(All<LevelCrateProp>());
+            Assert.Equal(V(3, 0), All<PowerUpEntity>().Single().Transform.Position);
         }
 
         [Fact]

@@ -157,6 +157,7 @@ namespace ArenaMode.CoreGameplay
         public float MaxHP { get; set; }
         public bool PreventBulletGoThrough { get; set; }
         public string PowerUpId { get; set; }
+        public float Radius { get; set; }
     }
 
     public class PowerUpEntityData : ContentData, IPowerUpEntityData

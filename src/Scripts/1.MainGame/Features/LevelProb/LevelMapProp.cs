@@ -17,6 +17,7 @@ namespace ArenaMode.CoreGameplay.Map
         {
             mapPropData = data;
             preventBulletGoThrough = data.PreventBulletGoThrough;
+            if (data.Radius > 0f && entityCollider != null) entityCollider.SetColliderSize(new ColliderSize { radius = data.Radius });
         }
     }
 }
