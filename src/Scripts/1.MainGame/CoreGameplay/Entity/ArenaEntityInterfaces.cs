@@ -49,6 +49,7 @@ namespace ArenaMode
     {
         // Spells[i] is cast by CastSpell(i, ...); the normal attack is apart.
         IReadOnlyList<IArenaSpell> Spells { get; }
+        string CharacterId { get; }
         IArenaSpell GetNormalAttackSpell();
         void FaceToEntityForAWhile(IArenaEntity target, float seconds);
         void FaceToDirectionForAWhile(Vector3 direction, float seconds);

@@ -18,6 +18,7 @@ namespace ArenaMode.CoreGameplay
         private Vector3 attackDirection;
 
         public IReadOnlyList<IArenaSpell> Spells => spells;
+        public string CharacterId { get; private set; }
 
         public IArenaSpell GetNormalAttackSpell()
         {
@@ -26,6 +27,7 @@ namespace ArenaMode.CoreGameplay
 
         public void InitializeHero(IEquipmentData weapon, IArenaCharacterData characterData, int skinId)
         {
+            CharacterId = characterData.ID;
             Stats.SetBaseValues(characterData.BaseStats);
             Attributes.SetCurrentHp(Stats.GetStatTotal(CharacterStatType.HP));
             normalAttackSpell = CreateSpell(characterData.NormalAttackSpellId, weapon?.AdditionalDatas);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using ArenaMode.CoreGameplay;
 using UnityEngine;
@@ -6,9 +7,19 @@ namespace ArenaMode.SolePvpGameplay
 {
     public class LocalUIVirtualInputFilter : MonoBehaviour
     {
+        [Serializable]
+        public class SpellControllerSet
+        {
+            public string characterId;
+            public BaseSpellUIVirtualController[] spellControllers;
+        }
+
         [SerializeField] private BaseSpellUIVirtualController normalAttackController;
 
-        [SerializeField] private BaseSpellUIVirtualController[] spellControllers;
+        // the controlling hero's set by its character id; the set with no id serves the other heroes
+        [SerializeField] private SpellControllerSet[] spellControllerSets;
+
+        private BaseSpellUIVirtualController[] spellControllers;
 
         private IArenaHero hero;
         private Vector2 attackDirection;
@@ -25,6 +36,12 @@ namespace ArenaMode.SolePvpGameplay
             normalAttackController.onDragging = OnAttackDragging;
             normalAttackController.onPressUp = OnAttackPressUp;
 
+            foreach (SpellControllerSet set in spellControllerSets)
+            {
+                foreach (BaseSpellUIVirtualController controller in set.spellControllers) controller.gameObject.SetActive(false);
+            }
+            spellControllers = (Array.Find(spellControllerSets, set => set.characterId == hero.CharacterId)
+                ?? Array.Find(spellControllerSets, set => string.IsNullOrEmpty(set.characterId))).spellControllers;
             for (int i = 0; i < spellControllers.Length; i++)
             {
                 BaseSpellUIVirtualController controller = spellControllers[i];
