@@ -9,7 +9,6 @@ namespace Backend
 {
     public class Match
     {
-        public int game_id;
         public List<MatchPlayer> players;
     }
 
@@ -25,11 +24,9 @@ namespace Backend
 
     public static class MatchService
     {
-        public static async Task<Match> GetMatchAsync(int gameId)
+        public static Task<Match> GetMatchAsync(int gameId)
         {
-            Match match = await BackendData.ReadAsync<Match>(Path.Combine("matches", gameId + ".json"));
-            if (match != null) match.game_id = gameId;
-            return match;
+            return BackendData.ReadAsync<Match>(Path.Combine("matches", gameId + ".json"));
         }
     }
 

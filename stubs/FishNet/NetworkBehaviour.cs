@@ -1,7 +1,6 @@
 // Stand-in for FishNet 3.x NetworkBehaviour, RPC/SyncVar marker attributes, Authenticator and IBroadcast.
 using FishNet.Connection;
 using FishNet.Managing;
-using FishNet.Managing.Timing;
 using System;
 using UnityEngine;
 
@@ -17,14 +16,12 @@ namespace FishNet.Object
             internal set => networkManager = value;
         }
         public NetworkConnection Owner { get; internal set; } = NetworkConnection.Empty;
-        public TimeManager TimeManager => NetworkManager?.TimeManager;
         public NetworkConnection LocalConnection => NetworkManager?.ClientManager.Connection ?? NetworkConnection.Empty;
         public bool IsServer => NetworkManager?.IsServer == true;
         public bool IsClient => NetworkManager is { } nm && nm.ClientManager.Started && nm.ClientManager.Connection.Authenticated;
         public bool IsOwner => IsClient && Owner == LocalConnection;
 
         public virtual void Awake() { }
-        public virtual void OnStartServer() { }
         public virtual void OnStartClient() { }
     }
 

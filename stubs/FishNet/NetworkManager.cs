@@ -103,8 +103,8 @@ namespace FishNet.Transporting
 {
     public enum LocalConnectionState : byte { Stopped = 0, Starting = 1, Started = 2, Stopping = 3 }
     public enum RemoteConnectionState : byte { Stopped = 0, Started = 2 }
-    public enum IPAddressType : byte { IPv4 = 0, IPv6 = 1 }
-    public enum Channel : byte { Reliable = 0, Unreliable = 1 }
+    public enum IPAddressType : byte { IPv4 = 0 }
+    public enum Channel : byte { Reliable = 0 }
 
     public struct ClientConnectionStateArgs
     {

@@ -12,7 +12,7 @@ using UnityEngine;
 
 namespace FishNet.Managing.Logging
 {
-    public enum LoggingType : byte { Off = 0, Error = 1, Warning = 2, Common = 3 }
+    public enum LoggingType : byte { Off = 0, Common = 3 }
 }
 
 namespace FishNet.Managing.Server
@@ -149,7 +149,6 @@ namespace FishNet.Managing.Server
                 nb.NetworkManager = networkManager;
                 nb.Owner = ownerConnection ?? NetworkConnection.Empty;
             }
-            foreach (NetworkBehaviour nb in behaviours) nb.OnStartServer();
             foreach (NetworkBehaviour nb in behaviours) nb.OnStartClient();
         }
 

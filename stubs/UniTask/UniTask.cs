@@ -13,7 +13,6 @@ namespace Cysharp.Threading.Tasks
 
         public static Task Delay(int millisecondsDelay)
         {
-            if (millisecondsDelay < 0) throw new ArgumentOutOfRangeException(nameof(millisecondsDelay));
             int start = Time.frameCount;
             float t = 0;
             return OnFrames(() => Time.frameCount != start && (t += Time.deltaTime) >= millisecondsDelay / 1000f, default);

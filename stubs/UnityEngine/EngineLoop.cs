@@ -22,7 +22,6 @@ namespace UnityEngine
         sealed class Ctx : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) { lock (posted) posted.Add(() => d(state)); }
-            public override SynchronizationContext CreateCopy() => this;
         }
 
         internal static void Use()
@@ -178,9 +177,7 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random r = new();
-        public static void InitState(int seed) => r = new System.Random(seed);
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * (r.Next(0x1000001) / (float)0x1000000);
-        public static int Range(int minInclusive, int maxExclusive) => maxExclusive > minInclusive ? r.Next(minInclusive, maxExclusive) : minInclusive;
     }
 
     public struct LayerMask

@@ -134,19 +134,7 @@ namespace UnityEngine
         public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled
-        {
-            get => en;
-            set
-            {
-                if (en == value) return;
-                en = value;
-                if (awoken && go.Live) EngineLoop.Send(this, value ? "OnEnable" : "OnDisable");
-            }
-        }
-    }
+    public class Behaviour : Component { }
 
     public class MonoBehaviour : Behaviour { }
 
@@ -276,8 +264,6 @@ namespace UnityEngine
         [SerializeField] internal Quaternion lr = Quaternion.identity;
 
         public Transform parent { get => p; set => SetParent(value); }
-        public Vector3 localPosition { get => lp; set => lp = value; }
-        public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 position
         {
             get => p is null ? lp : p.position + p.rotation * lp;

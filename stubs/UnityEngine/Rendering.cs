@@ -4,23 +4,14 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceCamera = 1 }
     public enum RenderTextureFormat { ARGB32 }
 
-    public class Texture : Object
-    {
-        public int width, height;
-    }
+    public class Texture : Object { }
 
     public class RenderTexture : Texture
     {
-        public int depth;
-        public RenderTextureFormat format;
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-        {
-            this.width = width; this.height = height; this.depth = depth; this.format = format;
-        }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { }
     }
 
     public class Sprite : Object { }
@@ -48,10 +39,8 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetInteger(string name, int value) => values[name] = value;
         public void SetTrigger(string name) => values[name] = true;
-        public void ResetTrigger(string name) => values[name] = false;
         public bool GetBool(string name) => values.TryGetValue(name, out var v) && v is true;
         public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0;
-        public int GetInteger(string name) => values.TryGetValue(name, out var v) && v is int i ? i : 0;
     }
 
     // Screen space is the overlay canvas space (a camera is not projected).

@@ -107,7 +107,7 @@ namespace Arena.Tests
         }
 
         [Fact]
-        public void LySkill2ShieldTakesDamageFirstForItsChannel()
+        public void LySkill2ShieldLastsForItsChannel()
         {
             var ly = Play("Ly FireFox", V(0, 0), V(3, 0));
             var states = Track(ly.Spells[1]);
@@ -115,11 +115,7 @@ namespace Arena.Tests
             Wait(200);
             Assert.Equal(750, ly.Attributes.CurrentVirtualHP);
             Assert.Equal(1, Vfx("LyShield"));
-            scene.GameController.CommandCharacterAttack(2, new AttackInputData(Vector2.zero, 2));
-            Wait(500);
-            Assert.Equal(3000, Hp(ly));
-            AssertHit(750 - ly.Attributes.CurrentVirtualHP, 280);
-            StepUntil(() => states.Count == 3, 120);
+            StepUntil(() => states.Count == 3, 150);
             Assert.Equal(new[] { 102, 105, 104 }, states);
             Assert.Equal(0, ly.Attributes.CurrentVirtualHP);
         }

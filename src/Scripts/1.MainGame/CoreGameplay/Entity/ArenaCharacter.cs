@@ -23,7 +23,6 @@ namespace ArenaMode.CoreGameplay
 
         public CharacterStats Stats => stats;
         public CharacterAttributes Attributes => attributes;
-        public ArenaTeam Team { get; private set; }
         public string Name { get; private set; }
 
         public event Action<IArenaAttackableEntity, float> onUnitTakeDamage;
@@ -52,7 +51,6 @@ namespace ArenaMode.CoreGameplay
 
         public void SetTeam(ArenaTeam team)
         {
-            Team = team;
         }
 
         public void SetName(string characterName)

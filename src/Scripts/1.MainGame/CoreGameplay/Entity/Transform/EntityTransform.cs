@@ -13,7 +13,6 @@ namespace ArenaMode.CoreGameplay
         // speed in world units per second, applied over this frame
         public abstract void MoveDirection(Vector3 direction, float speed);
         public abstract void MoveToPosition(Vector3 destination, float speed);
-        // speed in degrees per second
         public abstract void RotateTo(Quaternion rotation, float speed);
         public abstract void SetPosition(Vector3 position);
         public abstract void SetRotation(Quaternion rotation);
@@ -32,7 +31,6 @@ namespace ArenaMode.CoreGameplay
 
         public override void AIWarpPosition(Vector3 position)
         {
-            SetPosition(position);
         }
 
         public override Transform GetTransform()
@@ -47,12 +45,10 @@ namespace ArenaMode.CoreGameplay
 
         public override void MoveToPosition(Vector3 destination, float speed)
         {
-            SetPosition(Vector3.MoveTowards(transform.position, destination, speed * Time.deltaTime));
         }
 
         public override void RotateTo(Quaternion rotation, float speed)
         {
-            SetRotation(Quaternion.RotateTowards(transform.rotation, rotation, speed * Time.deltaTime));
         }
 
         public override void SetPosition(Vector3 position)
