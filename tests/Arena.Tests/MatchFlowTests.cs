@@ -84,17 +84,28 @@ namespace Arena.Tests
         public void CommandsReachTheHeroOnlyWhilePlaying()
         {
             Start();
+            var screen = new GameObject("Screen").AddComponent<ConsoleScreen>();
+            screen.Scene = scene;
             StepUntil(() => scene.GameController.LocalPlayer != null);
             var hero = Hero(1);
             var position = hero.Transform.Position;
             Command(UserInputType.Move, new MoveInputData(Up, true));
             Command(UserInputType.Attack, new AttackInputData(Right, (int)AttackInputData.AttackInputStatus.release));
             Command(UserInputType.CastSpell, new CastSpellInputData(0, Vector2.zero));
-            StepUntil(() => State == GameState.Playing);
+            bool typed = false;
+            EngineLoop.BeforeUpdate += () =>
+            {
+                if (State != GameState.Playing || typed) return;
+                // typed on the console in the frame play starts, before the controls' Start
+                typed = true;
+                screen.Typed.Enqueue("attack");
+            };
+            StepUntil(() => typed);
             EngineLoop.Step(10);
             Assert.Equal(position, hero.Transform.Position);
-            Assert.Equal((int)BaseSpellState.Ready, hero.GetNormalAttackSpell().CurrentState);
+            Assert.Equal((int)BaseSpellState.Cooldown, hero.GetNormalAttackSpell().CurrentState);
             Assert.Equal((int)BaseSpellState.Ready, hero.Spells[0].CurrentState);
+            EngineLoop.Step(20);
 
             Command(UserInputType.Move, new MoveInputData(Up, true));
             EngineLoop.Step(10);
@@ -185,10 +196,8 @@ namespace Arena.Tests
         [Fact]
         public void BushHidesAHeroFromOnlookersOutsideIt()
         {
-            var bush = new GameObject("Bush") { layer = LayerMask.NameToLayer("Bush") };
-            bush.transform.position = new Vector3(2.5f, 0, 0);
-            bush.AddComponent<BoxCollider>().size = new Vector3(3, 2, 3);
-            StartPlaying();
+            // the scene's bush spans x -3.5..-0.5, z 2.5..5.5
+            StartPlaying(options: new ArenaSceneOptions { SpawnPoints = new[] { new Vector3(-6, 0, 4), new Vector3(-3, 0, 4) } });
             var graphic = Named<Transform>(Hero(2), "Graphic").gameObject;
             Assert.False(graphic.activeSelf);
             Assert.True(Named<Transform>(Hero(1), "Graphic").gameObject.activeSelf);
@@ -197,7 +206,7 @@ namespace Arena.Tests
             StepUntil(() => graphic.activeSelf, 60);
             Command(UserInputType.Move, new MoveInputData(Vector2.zero - Right, true));
             StepUntil(() => !graphic.activeSelf, 10);
-            Hero(2).Transform.SetPosition(new Vector3(2, 0, -3));
+            Hero(2).Transform.SetPosition(new Vector3(-3, 0, 0));
             StepUntil(() => graphic.activeSelf, 3);
         }
 
