@@ -47,8 +47,8 @@ namespace ArenaMode
             args.TryGetValue("-host", out string host);
 
             int gameId = Convert.ToInt32(gameIdText);
-            int serverPort = Convert.ToInt32(serverPortText);
-            StartRoom(gameId, host, (ushort)serverPort);
+            int serverPort = serverPortText == null ? 8001 : Convert.ToInt32(serverPortText);
+            StartRoom(gameId, host ?? "127.0.0.1", (ushort)serverPort);
         }
 
         private Dictionary<string, string> GetCommandLineArgs()

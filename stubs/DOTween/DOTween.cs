@@ -12,7 +12,7 @@ namespace DG.Tweening
     {
         public TweenCallback onComplete;
         internal float duration;
-        internal bool owned;
+        internal bool owned, killed;
         internal Action begin;
         internal Action<float> apply;
         bool started, completed;
@@ -32,7 +32,7 @@ namespace DG.Tweening
             float t = 0;
             EngineLoop.Poll(() =>
             {
-                if (owned) return true;
+                if (owned || killed) return true;
                 t += Time.deltaTime;
                 Goto(t);
                 return t >= duration;
@@ -76,6 +76,11 @@ namespace DG.Tweening
             s.duration += t.duration;
             return s;
         }
+    }
+
+    public static class TweenExtensions
+    {
+        public static void Kill(this Tween t) => t.killed = true;
     }
 
     public static class DOTweenModuleUI

@@ -114,6 +114,8 @@ namespace Arena.Tests
             var ly = Play("Ly FireFox", V(0, 0), V(3, 0));
             var states = Track(ly.Spells[1]);
             scene.Tap(scene.SpellControls[1]);
+            EngineLoop.Step(2);
+            CoreGamePlayEventManager.coreGameplayEventDispatcher.PostEvent(CoreGameplayEventID.EntityTakeDamage, new TakeDamageData(Hero(2), ly, 100, false, false));
             Wait(200);
             Assert.Equal(750, ly.Attributes.CurrentVirtualHP);
             Assert.Equal(1, Vfx("LyShield"));
@@ -245,7 +247,7 @@ namespace Arena.Tests
             var prop = All<LevelCrateProp>().Single();
             Assert.IsType<LevelPropTransform>(prop.Transform);
             Assert.Equal((V(3, 0), 0.7f), (prop.Transform.Position, ((SphereCollider)prop.EntityCollider.ColliderDetector.GetCollider()).radius));
-            Assert.IsType<SphereCollider>(prop.GetComponents<Collider>().Single());
+            Assert.Equal(0.7f, Assert.IsType<SphereCollider>(prop.GetComponents<Collider>().Single()).radius);
             scene.Tap(scene.AttackControl);
             Wait(500);
             var animator = fox.GetComponent<LevelPropAnimator>().Animator;
@@ -256,7 +258,7 @@ namespace Arena.Tests
             Assert.Equal(1.5f, parts.GetBoundaryRadius(), 3);
             parts.SetColliderSize(new ColliderSize { radius = 1 });
             EngineLoop.Step();
-            Assert.IsType<SphereCollider>(prop.GetComponents<Collider>().Single());
+            Assert.Equal(1f, Assert.IsType<SphereCollider>(prop.GetComponents<Collider>().Single()).radius);
             Assert.IsType<SphereCollider>(parts.ColliderDetector.GetCollider());
             CoreGamePlayEventManager.coreGameplayEventDispatcher.PostEvent(CoreGameplayEventID.EntityTakeDamage, new TakeDamageData(fox, prop, 1000, false, false));
             EngineLoop.Step();

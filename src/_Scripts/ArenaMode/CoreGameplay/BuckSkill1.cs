@@ -57,7 +57,7 @@ namespace ArenaMode.CoreGameplay
             var buffDuration = buffData.Duration;
             long timeOffset = TimeUtil.ToTimestampSeconds(DateTime.UtcNow) - serverTime;
             
-            onSelfBuffDurationUpdate?.Invoke((buffDuration - timeOffset) / 1000f , buffDuration / 1000f);
+            onSelfBuffDurationUpdate?.Invoke((buffDuration - timeOffset * 1000) / 1000f , buffDuration / 1000f);
         }
     }
 }

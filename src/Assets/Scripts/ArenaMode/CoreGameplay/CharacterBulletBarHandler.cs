@@ -44,10 +44,10 @@ namespace ArenaMode.CoreGameplay
         public void ShowBulletBar(bool value, RangeAttackSpell spell)
         {
             isShowBulletBar = value;
-            rangeAttackSpell = spell;
             if(IsServer) {
                 ClientRpcShowBulletBar(value, spell);
             }
+            rangeAttackSpell = spell;
         }
 
         [ObserversRpc]

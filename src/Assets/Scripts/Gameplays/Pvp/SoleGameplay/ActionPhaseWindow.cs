@@ -55,6 +55,10 @@ namespace ArenaMode.SolePvpGameplay
         {
             base.RemoveListeners();
             
+            if (controllingHero != null)
+            {
+                controllingHero.onUnitTakeDamage -= OnControllingHeroTakeDamage;
+            }
             PvpGameplayEventManager.pvpGameplayEventDispatcher.RemoveListener(PvpGameplayEventID.UIPetoAliveCountUpdate, OnPetoAliveUpdate);
             PvpGameplayEventManager.pvpGameplayEventDispatcher.RemoveListener(PvpGameplayEventID.UIShowKillLog, OnShowKillLog);
         }

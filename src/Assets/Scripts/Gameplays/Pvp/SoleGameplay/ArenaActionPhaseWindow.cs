@@ -51,6 +51,10 @@ namespace ArenaMode.SolePvpGameplay
         {
             base.OnDisabled();
             
+            if (controllingHero != null)
+            {
+                controllingHero.onUnitTakeDamage -= OnControllingHeroTakeDamage;
+            }
             PvpGameplayEventManager.pvpGameplayEventDispatcher.RemoveListener(PvpGameplayEventID.UIPetoAliveCountUpdate, OnPetoAliveUpdate);
             PvpGameplayEventManager.pvpGameplayEventDispatcher.RemoveListener(PvpGameplayEventID.UIShowKillLog, OnShowKillLog);
         }

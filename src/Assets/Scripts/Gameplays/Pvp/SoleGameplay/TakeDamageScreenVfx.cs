@@ -14,6 +14,7 @@ namespace ArenaMode.SolePvpGameplay
 
         public void Trigger()
         {
+            tweenShow?.Kill();
             tweenShow = DOTween.Sequence();
             tweenShow.Append(imageHit.DOFade(1f, 0.05f));
             tweenShow.Append(imageHit.DOFade(0f, visibleTime));

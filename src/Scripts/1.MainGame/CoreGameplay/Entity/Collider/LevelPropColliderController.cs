@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 namespace ArenaMode.CoreGameplay
@@ -47,7 +48,7 @@ namespace ArenaMode.CoreGameplay
 
         protected virtual void CloneCollider()
         {
-            var collider = ColliderDetector.GetCollider();
+            var collider = ColliderDetector != null ? ColliderDetector.GetCollider() : null;
             if (PropCollider != null)
             {
                 Destroy(PropCollider);
@@ -59,7 +60,7 @@ namespace ArenaMode.CoreGameplay
                 
             PropCollider = (gameObject.AddComponent(type) as Collider);
 
-            var copy = type.GetFields();
+            var copy = type.GetProperties().Where(property => property.CanWrite && typeof(Collider).IsAssignableFrom(property.DeclaringType));
             
             foreach (var field in copy)
             {

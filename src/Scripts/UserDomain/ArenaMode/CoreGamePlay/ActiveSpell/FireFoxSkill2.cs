@@ -89,7 +89,7 @@ namespace ArenaMode.CoreGameplay
             if (buffData == null) return;
             var totalDuration = buffData.Duration;
             var offset = TimeUtil.ToTimestampSeconds(DateTime.UtcNow) - serverTime;
-            onSelfBuffDurationUpdate?.Invoke((totalDuration - offset) / 1000f, totalDuration / 1000f);
+            onSelfBuffDurationUpdate?.Invoke((totalDuration - offset * 1000) / 1000f, totalDuration / 1000f);
         }
 
         protected virtual void ApplyAoe()

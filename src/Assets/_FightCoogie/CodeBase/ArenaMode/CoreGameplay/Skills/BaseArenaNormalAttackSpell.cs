@@ -63,7 +63,7 @@ namespace ArenaMode.CoreGameplay
             }
             selectedDirection = inputDirection;
             selectedTarget = inputTarget;
-            selectedPosition.y = 0;
+            selectedDirection.y = 0;
         }
 
         public override void Interrupt()

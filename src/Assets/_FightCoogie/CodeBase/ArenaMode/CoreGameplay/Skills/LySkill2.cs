@@ -49,7 +49,7 @@ namespace ArenaMode.CoreGameplay
         private void OnCharacterTakeDamage(IArenaAttackableEntity entity, float damage)
         {
             BaseSpellState state = (BaseSpellState)CurrentState;
-            if (state is BaseSpellState.Casting or BaseSpellState.Channeling)
+            if (buffedVirtualHp > 0 && state is BaseSpellState.Casting or BaseSpellState.Channeling)
             {
                 buffedVirtualHp = Mathf.Max(0, buffedVirtualHp - damage);
                 if (buffedVirtualHp == 0)
@@ -85,6 +85,7 @@ namespace ArenaMode.CoreGameplay
             {
                 float currentVirtualHp = SpellOwner.Attributes.CurrentVirtualHP;
                 SpellOwner.Attributes.SetCurrentVirtualHp(currentVirtualHp - buffedVirtualHp);
+                buffedVirtualHp = 0;
             }
             if(shieldVfx != null && shieldVfx.CurrentLifeTime > 0)
             {
@@ -128,7 +129,7 @@ namespace ArenaMode.CoreGameplay
         {
             int maxDuration = SpellData.ChannelDuration;
             long elapsed = TimeUtil.ToTimestampSeconds(DateTime.UtcNow) - serverTime;
-            onSelfBuffDurationUpdate?.Invoke((maxDuration - elapsed) / 1000f, maxDuration / 1000f);
+            onSelfBuffDurationUpdate?.Invoke((maxDuration - elapsed * 1000) / 1000f, maxDuration / 1000f);
         }
     }
 }

@@ -108,15 +108,16 @@ namespace ArenaMode.CoreGameplay
         {
             int maxDuration = SpellData.ChannelDuration;
             long elapsed = TimeUtil.ToTimestampSeconds(DateTime.UtcNow) - serverTime;
-            onSelfBuffDurationUpdate?.Invoke((maxDuration - elapsed) / 1000f, maxDuration / 1000f);
+            onSelfBuffDurationUpdate?.Invoke((maxDuration - elapsed * 1000) / 1000f, maxDuration / 1000f);
         }
 
         private void OnNormalAttackKill()
         {
             if(addedBonusTime == lySkill3Data.maxBonusDuration) return;
+            int lastBonusTime = addedBonusTime;
             addedBonusTime = Mathf.Min(lySkill3Data.maxBonusDuration, addedBonusTime + lySkill3Data.killBonusDuration);
             Debug.Log($"before reduce channel time: {currentChannelTime}");
-            currentChannelTime = Mathf.Max(0, currentChannelTime - lySkill3Data.killBonusDuration);
+            currentChannelTime = Mathf.Max(0, currentChannelTime - (addedBonusTime - lastBonusTime));
             Debug.Log($"reduced channel time: {currentChannelTime}");
             if(IsServer)
             {
@@ -129,7 +130,7 @@ namespace ArenaMode.CoreGameplay
         {
             int current = SpellData.ChannelDuration - currentChannelTime;
             long elapsed = TimeUtil.ToTimestampSeconds(DateTime.UtcNow) - serverTime;
-            onSelfBuffDurationUpdate?.Invoke((current - elapsed) / 1000f, SpellData.ChannelDuration / 1000f);
+            onSelfBuffDurationUpdate?.Invoke((current - elapsed * 1000) / 1000f, SpellData.ChannelDuration / 1000f);
         }
     }
 }

@@ -20,6 +20,8 @@ namespace ArenaMode.SolePvpGameplay
 
         private GameObject currentWeapon;
 
+        private int showRequest;
+
         private void OnDestroy()
         {
             Destroy(OutputTexture);
@@ -28,6 +30,7 @@ namespace ArenaMode.SolePvpGameplay
         public async void ShowCharacter(string characterId, int skinId, string weaponId, int weaponRarity)
         {
             if (string.IsNullOrEmpty(characterId)) return;
+            int request = ++showRequest;
             
             
             if (OutputTexture == null)
@@ -52,6 +55,7 @@ namespace ArenaMode.SolePvpGameplay
             IGraphicLoader graphicLoader = ArenaServiceLocator.GetService<IGraphicLoader>();
             
             GameObject characterModel = await graphicLoader.LoadCharacterModelAsync($"{characterData.ModelCode}_{skinId:00}");
+            if (request != showRequest) return;
             currentCharacter = Instantiate(characterModel, characterHolder);
 
             string animatorCode = characterData.AnimatorCode;
@@ -61,14 +65,19 @@ namespace ArenaMode.SolePvpGameplay
             }
             
             RuntimeAnimatorController characterAnimatorController = await graphicLoader.LoadAnimatorAsync(animatorCode);
+            if (request != showRequest) return;
             currentCharacter.TryGetComponent(out Animator anim);
             if (characterAnimatorController != null && anim == null)
             {
                 anim = currentCharacter.AddComponent<Animator>();
             }
-            anim.runtimeAnimatorController = characterAnimatorController;
+            if (anim != null)
+            {
+                anim.runtimeAnimatorController = characterAnimatorController;
+            }
             
             GameObject weaponModel = await graphicLoader.LoadEquipmentModelAsync(weaponData.GraphicCode);
+            if (request != showRequest) return;
             string attachBoneName = weaponData.AdditionalDatas.FirstOrDefault(data=>data.key.Equals("attach_bone")).value;
             
             BaseBoneManager boneManager = currentCharacter.GetComponent<BaseBoneManager>();

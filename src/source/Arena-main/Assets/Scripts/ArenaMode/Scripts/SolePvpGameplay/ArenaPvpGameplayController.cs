@@ -257,7 +257,7 @@ namespace ArenaMode.SolePvpGameplay
                 }
             }
 
-            var timeElapse = (TimeUtil.ToTimestampSeconds(DateTime.UtcNow) - startTimeServer) / 1000f;
+            var timeElapse = TimeUtil.ToTimestampSeconds(DateTime.UtcNow) - startTimeServer;
             
             if (ownerPlayer == null) return;
             ShowStartWindow(ownerPlayer.PlayerID, gameData, currentStartCountdown - timeElapse);
