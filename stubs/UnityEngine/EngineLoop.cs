@@ -11,15 +11,15 @@ namespace UnityEngine
     {
         public static float FrameTime = 1f / 30f;
         public static event Action BeforeUpdate;
-        internal static readonly List<GameObject> objs = new();
+        internal static readonly List<GameObject> sceneObjects = new();
         internal static readonly List<Object> doomed = new();
         internal static int? quit;
         static readonly List<Func<bool>> polls = new(), added = new();
         static readonly List<Action> posted = new();
-        static readonly Ctx ctx = new();
-        static readonly Dictionary<(Type, string), MethodInfo> msgs = new();
+        static readonly FrameContext ctx = new();
+        static readonly Dictionary<(Type, string), MethodInfo> messageMethods = new();
 
-        sealed class Ctx : SynchronizationContext
+        sealed class FrameContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) { lock (posted) posted.Add(() => d(state)); }
         }
@@ -44,11 +44,11 @@ namespace UnityEngine
             polls.RemoveAll(f => { try { return f(); } catch (Exception e) { Debug.LogException(e); return true; } });
             if (BeforeUpdate != null) foreach (Action a in BeforeUpdate.GetInvocationList()) Safe(a);
             Drain();
-            var ms = new List<Component>();
-            foreach (var g in objs.ToArray()) if (g.Act) foreach (var c in g.comps) if (c is MonoBehaviour) ms.Add(c);
-            foreach (var m in ms) if (Ok(m) && !m.started) { m.started = true; Send(m, "Start"); }
-            foreach (var m in ms) if (Ok(m) && m.started) Send(m, "Update");
-            foreach (var m in ms) if (Ok(m) && m.started) Send(m, "LateUpdate");
+            var behaviours = new List<Component>();
+            foreach (var g in sceneObjects.ToArray()) if (g.ActiveInTree) foreach (var c in g.components) if (c is MonoBehaviour) behaviours.Add(c);
+            foreach (var m in behaviours) if (IsRunning(m) && !m.started) { m.started = true; Send(m, "Start"); }
+            foreach (var m in behaviours) if (IsRunning(m) && m.started) Send(m, "Update");
+            foreach (var m in behaviours) if (IsRunning(m) && m.started) Send(m, "LateUpdate");
             while (doomed.Count > 0) foreach (var o in doomed.ToArray()) { doomed.Remove(o); Kill(o); }
         }
 
@@ -79,7 +79,7 @@ namespace UnityEngine
         {
             Use();
             KillAll();
-            objs.Clear(); doomed.Clear(); polls.Clear(); Collider.pairs.Clear();
+            sceneObjects.Clear(); doomed.Clear(); polls.Clear(); Collider.pairs.Clear();
             lock (added) added.Clear();
             lock (posted) posted.Clear();
             BeforeUpdate = null;
@@ -90,8 +90,8 @@ namespace UnityEngine
             SceneManagement.SceneManager.active = "";
         }
 
-        static void KillAll() { foreach (var g in objs.ToArray()) if (g.transform.p is null) Kill(g); }
-        static bool Ok(Component m) => !m.dead && m.en && m.awoken && m.go.Live;
+        static void KillAll() { foreach (var g in sceneObjects.ToArray()) if (g.transform.parentTransform is null) Kill(g); }
+        static bool IsRunning(Component m) => !m.dead && m.isEnabled && m.awoken && m.go.Live;
         static void Safe(Action a) { try { a(); } catch (Exception e) { Debug.LogException(e); } }
 
         static void Drain()
@@ -106,18 +106,18 @@ namespace UnityEngine
             if (o.dead) return;
             if (o is GameObject g)
             {
-                foreach (var c in g.comps.ToArray()) if (c is not Transform) Kill(c);
-                foreach (var t in g.transform.ch.ToArray()) Kill(t.go);
-                g.transform.p?.ch.Remove(g.transform);
-                if (g.scene) { g.scene = false; objs.Remove(g); }
+                foreach (var c in g.components.ToArray()) if (c is not Transform) Kill(c);
+                foreach (var t in g.transform.children.ToArray()) Kill(t.go);
+                g.transform.parentTransform?.children.Remove(g.transform);
+                if (g.scene) { g.scene = false; sceneObjects.Remove(g); }
                 g.dead = g.transform.dead = true;
             }
             else if (o is Component c)
             {
                 if (c is Transform) return;
-                if (c.awoken && c.en && c.go.Live) Send(c, "OnDisable");
+                if (c.awoken && c.isEnabled && c.go.Live) Send(c, "OnDisable");
                 if (c.awoken) Send(c, "OnDestroy");
-                c.go.comps.Remove(c);
+                c.go.components.Remove(c);
                 c.dead = true;
             }
             else o.dead = true;
@@ -128,12 +128,12 @@ namespace UnityEngine
         {
             if (c is not MonoBehaviour) return;
             var t = c.GetType();
-            if (!msgs.TryGetValue((t, msg), out var mi))
+            if (!messageMethods.TryGetValue((t, msg), out var mi))
             {
                 for (var x = t; mi == null && x != typeof(MonoBehaviour); x = x.BaseType)
                     mi = x.GetMethod(msg, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
                         arg is null ? Type.EmptyTypes : new[] { typeof(Collider) });
-                msgs[(t, msg)] = mi;
+                messageMethods[(t, msg)] = mi;
             }
             if (mi != null) Safe(() => mi.Invoke(c, BindingFlags.DoNotWrapExceptions, null, arg is null ? null : new object[] { arg }, null));
         }
@@ -169,7 +169,7 @@ namespace UnityEngine
         // Stand-in only: registers an asset; a GameObject leaves the scene and its root becomes active for Instantiate.
         public static void Add(string path, Object asset)
         {
-            if (asset is GameObject g) { g.Own(false); g.on = true; }
+            if (asset is GameObject g) { g.SetInScene(false); g.isActiveSelf = true; }
             assets[path] = asset;
         }
     }

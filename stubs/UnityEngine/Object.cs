@@ -10,13 +10,13 @@ namespace UnityEngine
 {
     public class Object
     {
-        internal string nm = "";
+        internal string objectName = "";
         internal bool dead;
 
         public string name
         {
-            get => this is Component c ? c.go.nm : nm;
-            set { if (this is Component c) c.go.nm = value; else nm = value; }
+            get => this is Component c ? c.go.objectName : objectName;
+            set { if (this is Component c) c.go.objectName = value; else objectName = value; }
         }
 
         static bool Gone(Object o) => o is null || o.dead;
@@ -34,11 +34,11 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var r = new List<T>();
-            foreach (var g in EngineLoop.objs)
-                if (g.Act)
+            foreach (var g in EngineLoop.sceneObjects)
+                if (g.ActiveInTree)
                 {
                     if (g is T x) r.Add(x);
-                    foreach (var c in g.comps) if (c is T y) r.Add(y);
+                    foreach (var c in g.components) if (c is T y) r.Add(y);
                 }
             return r.ToArray();
         }
@@ -48,33 +48,33 @@ namespace UnityEngine
             var src = o as GameObject ?? (o as Component)?.go;
             if (src is null) return (T)o.MemberwiseClone();
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-            var pairs = new List<Component>();
-            var root = Copy(src, map, pairs);
-            root.nm = src.nm + "(Clone)";
-            foreach (var c in pairs) CopyFields(c, map[c], c.GetType(), map);
+            var sources = new List<Component>();
+            var root = Copy(src, map, sources);
+            root.objectName = src.objectName + "(Clone)";
+            foreach (var c in sources) CopyFields(c, map[c], c.GetType(), map);
             var t = root.transform;
-            if (parent is not null) { t.p = parent; parent.ch.Add(t); }
-            else { t.lp = src.transform.position; t.lr = src.transform.rotation; }
-            if (pose is { } p) { t.position = p.pos; t.rotation = p.rot; }
-            root.Own(parent is null || parent.go.scene);
+            if (parent is not null) { t.parentTransform = parent; parent.children.Add(t); }
+            else { t.localPosition = src.transform.position; t.localRotation = src.transform.rotation; }
+            if (pose is { } given) { t.position = given.pos; t.rotation = given.rot; }
+            root.SetInScene(parent is null || parent.go.scene);
             if (root.Live) root.Activate(true);
             return (T)map[o];
         }
 
-        static GameObject Copy(GameObject s, Dictionary<object, object> map, List<Component> pairs)
+        static GameObject Copy(GameObject s, Dictionary<object, object> map, List<Component> sources)
         {
-            var g = new GameObject(s.nm, (Transform)Activator.CreateInstance(s.transform.GetType()), false) { on = s.on, layer = s.layer };
+            var g = new GameObject(s.objectName, (Transform)Activator.CreateInstance(s.transform.GetType()), false) { isActiveSelf = s.isActiveSelf, layer = s.layer };
             map[s] = g;
-            foreach (var c in s.comps)
+            foreach (var c in s.components)
             {
                 Component d = g.transform;
-                if (c is not Transform) { d = (Component)Activator.CreateInstance(c.GetType(), true); d.go = g; g.comps.Add(d); }
-                d.en = c.en; map[c] = d; pairs.Add(c);
+                if (c is not Transform) { d = (Component)Activator.CreateInstance(c.GetType(), true); d.go = g; g.components.Add(d); }
+                d.isEnabled = c.isEnabled; map[c] = d; sources.Add(c);
             }
-            foreach (var ch in s.transform.ch)
+            foreach (var child in s.transform.children)
             {
-                var k = Copy(ch.go, map, pairs).transform;
-                k.p = g.transform; g.transform.ch.Add(k);
+                var k = Copy(child.go, map, sources).transform;
+                k.parentTransform = g.transform; g.transform.children.Add(k);
             }
             return g;
         }
@@ -86,16 +86,16 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
                     {
-                        var v = Val(f.GetValue(a), map);
+                        var v = CopyValue(f.GetValue(a), map);
                         if (v != Skip) f.SetValue(b, v);
                     }
         }
 
         static readonly object Skip = new object();
 
-        static object Val(object v, Dictionary<object, object> map)
+        static object CopyValue(object v, Dictionary<object, object> map)
         {
-            object E(object x) { x = Val(x, map); return x == Skip ? null : x; }
+            object CopyElement(object x) { x = CopyValue(x, map); return x == Skip ? null : x; }
             switch (v)
             {
                 case null: return null;
@@ -103,11 +103,11 @@ namespace UnityEngine
                 case string: return v;
                 case Array a:
                     var r = (Array)a.Clone();
-                    for (int i = 0; i < a.Length; i++) r.SetValue(E(a.GetValue(i)), i);
+                    for (int i = 0; i < a.Length; i++) r.SetValue(CopyElement(a.GetValue(i)), i);
                     return r;
                 case IList l when v.GetType().IsGenericType:
                     var n = (IList)Activator.CreateInstance(v.GetType());
-                    foreach (var e in l) n.Add(E(e));
+                    foreach (var e in l) n.Add(CopyElement(e));
                     return n;
             }
             var t = v.GetType();
@@ -123,7 +123,7 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject go;
-        internal bool en = true, awoken, started;
+        internal bool isEnabled = true, awoken, started;
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public T GetComponent<T>() => go.GetComponent<T>();
@@ -140,8 +140,8 @@ namespace UnityEngine
 
     public sealed class GameObject : Object
     {
-        internal readonly List<Component> comps = new();
-        internal bool on = true, scene;
+        internal readonly List<Component> components = new();
+        internal bool isActiveSelf = true, scene;
         public int layer;
         public Transform transform { get; private set; }
 
@@ -150,48 +150,48 @@ namespace UnityEngine
         internal GameObject(string name, Transform t, bool inScene)
         {
             EngineLoop.Use();
-            nm = name; transform = t; t.go = this; comps.Add(t);
-            if (inScene) Own(true);
+            objectName = name; transform = t; t.go = this; components.Add(t);
+            if (inScene) SetInScene(true);
         }
 
         public GameObject gameObject => this;
-        public bool activeSelf => on;
+        public bool activeSelf => isActiveSelf;
         public bool activeInHierarchy => Live;
-        internal bool Act => on && (transform.p is null || transform.p.go.Act);
-        internal bool Live => scene && Act;
+        internal bool ActiveInTree => isActiveSelf && (transform.parentTransform is null || transform.parentTransform.go.ActiveInTree);
+        internal bool Live => scene && ActiveInTree;
 
         public void SetActive(bool value)
         {
-            if (on == value) return;
+            if (isActiveSelf == value) return;
             bool was = Live;
-            on = value;
+            isActiveSelf = value;
             if (Live != was) Activate(!was);
         }
 
         internal void Activate(bool up)
         {
-            foreach (var c in comps.ToArray())
+            foreach (var c in components.ToArray())
             {
                 if (Live != up) return;
                 if (c.dead || c is not MonoBehaviour) continue;
                 if (up)
                 {
                     if (!c.awoken) { c.awoken = true; EngineLoop.Send(c, "Awake"); }
-                    if (c.en) EngineLoop.Send(c, "OnEnable");
+                    if (c.isEnabled) EngineLoop.Send(c, "OnEnable");
                 }
-                else if (c.awoken && c.en) EngineLoop.Send(c, "OnDisable");
+                else if (c.awoken && c.isEnabled) EngineLoop.Send(c, "OnDisable");
             }
-            foreach (var t in transform.ch.ToArray()) if (t.go.on) t.go.Activate(up);
+            foreach (var t in transform.children.ToArray()) if (t.go.isActiveSelf) t.go.Activate(up);
         }
 
-        internal void Own(bool inScene)
+        internal void SetInScene(bool inScene)
         {
             if (scene != inScene)
             {
                 scene = inScene;
-                if (inScene) EngineLoop.objs.Add(this); else EngineLoop.objs.Remove(this);
+                if (inScene) EngineLoop.sceneObjects.Add(this); else EngineLoop.sceneObjects.Remove(this);
             }
-            foreach (var t in transform.ch) t.go.Own(inScene);
+            foreach (var t in transform.children) t.go.SetInScene(inScene);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -199,16 +199,16 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                if (!r.type.IsAbstract && comps.Find(r.type.IsInstanceOfType) is null) AddComponent(r.type);
+                if (!r.type.IsAbstract && components.Find(r.type.IsInstanceOfType) is null) AddComponent(r.type);
             if (componentType == typeof(RectTransform)) return transform as RectTransform ?? ToRect();
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.go = this;
-            comps.Add(c);
+            components.Add(c);
             if (Live && c is MonoBehaviour)
             {
                 c.awoken = true;
                 EngineLoop.Send(c, "Awake");
-                if (c.en) EngineLoop.Send(c, "OnEnable");
+                if (c.isEnabled) EngineLoop.Send(c, "OnEnable");
             }
             return c;
         }
@@ -216,16 +216,16 @@ namespace UnityEngine
         RectTransform ToRect()
         {
             var o = transform;
-            var r = new RectTransform { go = this, p = o.p, ch = o.ch, lp = o.lp, lr = o.lr };
-            if (o.p is not null) o.p.ch[o.p.ch.IndexOf(o)] = r;
-            foreach (var c in o.ch) c.p = r;
-            comps[0] = transform = r;
+            var r = new RectTransform { go = this, parentTransform = o.parentTransform, children = o.children, localPosition = o.localPosition, localRotation = o.localRotation };
+            if (o.parentTransform is not null) o.parentTransform.children[o.parentTransform.children.IndexOf(o)] = r;
+            foreach (var c in o.children) c.parentTransform = r;
+            components[0] = transform = r;
             o.dead = true;
             return r;
         }
 
         public T GetComponent<T>() => GetComponents<T>().FirstOrDefault();
-        public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 
         public bool TryGetComponent<T>(out T component)
@@ -243,14 +243,14 @@ namespace UnityEngine
 
         void Collect<T>(List<T> l, bool all)
         {
-            if (!all && !Act) return;
-            foreach (var c in comps) if (c is T t) l.Add(t);
-            foreach (var k in transform.ch) k.go.Collect(l, all);
+            if (!all && !ActiveInTree) return;
+            foreach (var c in components) if (c is T t) l.Add(t);
+            foreach (var k in transform.children) k.go.Collect(l, all);
         }
 
         public T GetComponentInParent<T>()
         {
-            for (var t = transform; t is not null; t = t.p)
+            for (var t = transform; t is not null; t = t.parentTransform)
                 if (t.go.GetComponent<T>() is T c) return c;
             return default;
         }
@@ -258,45 +258,45 @@ namespace UnityEngine
 
     public class Transform : Component
     {
-        internal Transform p;
-        internal List<Transform> ch = new();
-        [SerializeField] internal Vector3 lp;
-        [SerializeField] internal Quaternion lr = Quaternion.identity;
+        internal Transform parentTransform;
+        internal List<Transform> children = new();
+        [SerializeField] internal Vector3 localPosition;
+        [SerializeField] internal Quaternion localRotation = Quaternion.identity;
 
-        public Transform parent { get => p; set => SetParent(value); }
+        public Transform parent { get => parentTransform; set => SetParent(value); }
         public Vector3 position
         {
-            get => p is null ? lp : p.position + p.rotation * lp;
-            set => lp = p is null ? value : Quaternion.Inverse(p.rotation) * (value - p.position);
+            get => parentTransform is null ? localPosition : parentTransform.position + parentTransform.rotation * localPosition;
+            set => localPosition = parentTransform is null ? value : Quaternion.Inverse(parentTransform.rotation) * (value - parentTransform.position);
         }
         public Quaternion rotation
         {
-            get => p is null ? lr : p.rotation * lr;
-            set => lr = p is null ? value : Quaternion.Inverse(p.rotation) * value;
+            get => parentTransform is null ? localRotation : parentTransform.rotation * localRotation;
+            set => localRotation = parentTransform is null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
         }
         public Vector3 forward => rotation * Vector3.forward;
-        public int childCount => ch.Count;
-        public Transform GetChild(int index) => ch[index];
+        public int childCount => children.Count;
+        public Transform GetChild(int index) => children[index];
 
         public void SetAsLastSibling()
         {
-            if (p?.ch.Remove(this) == true) p.ch.Add(this);
+            if (parentTransform?.children.Remove(this) == true) parentTransform.children.Add(this);
         }
 
         public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
         {
-            lp = localPosition;
-            lr = localRotation;
+            this.localPosition = localPosition;
+            this.localRotation = localRotation;
         }
 
         public void SetParent(Transform parent, bool worldPositionStays = true)
         {
             var (pos, rot) = (position, rotation);
             bool was = go.Live;
-            p?.ch.Remove(this);
-            p = parent;
-            parent?.ch.Add(this);
-            if (parent is not null && parent.go.scene != go.scene) go.Own(parent.go.scene);
+            parentTransform?.children.Remove(this);
+            parentTransform = parent;
+            parent?.children.Add(this);
+            if (parent is not null && parent.go.scene != go.scene) go.SetInScene(parent.go.scene);
             if (worldPositionStays) { position = pos; rotation = rot; }
             if (go.Live != was) go.Activate(!was);
         }
@@ -305,7 +305,7 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public Vector2 sizeDelta, anchorMin = new Vector2(.5f, .5f), anchorMax = new Vector2(.5f, .5f), pivot = new Vector2(.5f, .5f);
-        public Vector2 anchoredPosition { get => lp; set => lp = new Vector3(value.x, value.y, lp.z); }
+        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
