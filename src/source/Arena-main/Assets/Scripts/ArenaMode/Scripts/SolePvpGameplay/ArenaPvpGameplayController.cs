@@ -265,7 +265,7 @@ namespace ArenaMode.SolePvpGameplay
 
         private void ShowStartWindow(int currentPlayerId, IGameData gameData, float currentStartCountdown)
         {
-            EventManager.EmitEvent((Enum)ArenaActionPhase.StartGameData,
+            EventManager.EmitEvent(ArenaActionPhase.StartGameData,
                 new ArenaStartGameWindowData()
                 {
                     remainCountdown = currentStartCountdown,
@@ -335,7 +335,7 @@ namespace ArenaMode.SolePvpGameplay
                 controllingHero = localHero,
                 petoAlive = remainPetoAlive,
             };
-            EventManager.EmitEvent((Enum)ArenaActionPhase.ActionPhaseData, data);
+            EventManager.EmitEvent(ArenaActionPhase.ActionPhaseData, data);
             ControllerPopup.HideLoadingProcessBar();
             Signal.Send(StreamId.Window.ArenaActionPhaseScreen);
         }
@@ -604,7 +604,7 @@ namespace ArenaMode.SolePvpGameplay
                 position = 1,
             };
 
-            EventManager.EmitEvent((Enum)ArenaActionPhase.EndGameData, endGameWindowData);
+            EventManager.EmitEvent(ArenaActionPhase.EndGameData, endGameWindowData);
             Signal.Send(StreamId.Window.ArenaEndGameScreen);
         }
 
@@ -657,7 +657,7 @@ namespace ArenaMode.SolePvpGameplay
                 position = remainAlivePeto + 1,
             };
 
-            EventManager.EmitEvent((Enum)ArenaActionPhase.EndGameData, endGameWindowData);
+            EventManager.EmitEvent(ArenaActionPhase.EndGameData, endGameWindowData);
             Signal.Send(StreamId.Window.ArenaEndGameScreen);
         }
 
