@@ -89,10 +89,10 @@ namespace ArenaMode
 
             if (playerManager.CheckExistPlayer(userId))
             {
-                ArenaNetworkPlayer tmpPlayer = playerManager.GetPlayer(userId);
+                ArenaNetworkPlayer existingPlayer = playerManager.GetPlayer(userId);
                 playerManager.RemovePlayer(userId);
-                gameController.OnPlayerLeft(tmpPlayer);
-                if (tmpPlayer != null) tmpPlayer.Kick();
+                gameController.OnPlayerLeft(existingPlayer);
+                if (existingPlayer != null) existingPlayer.Kick();
             }
             player = playerManager.SpawnPlayerFor(connection).GetComponent<ArenaNetworkPlayer>();
             player.SetPlayerId(userId);

@@ -60,13 +60,13 @@ namespace ArenaMode.CoreGameplay
             isShowBulletBar = value;
             if (rangeAttackSpell != null) {
                 rangeAttackSpell.onBulletChanged -= OnBulletChanged;
-                rangeAttackSpell.onChangeState -= OnChangeStated;
+                rangeAttackSpell.onChangeState -= OnStateChanged;
             }
             
             rangeAttackSpell = spell;
             if (rangeAttackSpell != null) {
                 rangeAttackSpell.onBulletChanged += OnBulletChanged;
-                rangeAttackSpell.onChangeState += OnChangeStated;
+                rangeAttackSpell.onChangeState += OnStateChanged;
             }
             
             HeadUI.bulletBar.gameObject.SetActive(value);
@@ -74,7 +74,7 @@ namespace ArenaMode.CoreGameplay
             HeadUI.bulletBarHolder.gameObject.SetActive(value);
         }
 
-        private void OnChangeStated(int spellState) {
+        private void OnStateChanged(int spellState) {
             if(spellState == (int)BaseSpellState.Cooldown) {
                 HeadUI.reloadBar.gameObject.SetActive(true);
                 HeadUI.bulletBar.gameObject.SetActive(false);

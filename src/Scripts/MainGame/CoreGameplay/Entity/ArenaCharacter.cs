@@ -87,7 +87,7 @@ namespace ArenaMode.CoreGameplay
             }
             if (!HasStatus(Const.LOCK_ROTATION_STATUS) && GetFaceDirection() is Vector3 face && (face.x != 0f || face.z != 0f))
             {
-                SetRotation(MathHelper.ConvertDirectionToQuaterionOXZ(face));
+                SetRotation(MathHelper.ConvertDirectionToQuaternionOXZ(face));
             }
         }
 

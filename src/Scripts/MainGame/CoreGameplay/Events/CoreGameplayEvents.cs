@@ -110,7 +110,7 @@ namespace Helper.Math
 {
     public static class MathHelper
     {
-        public static UnityEngine.Quaternion ConvertDirectionToQuaterionOXZ(UnityEngine.Vector3 direction)
+        public static UnityEngine.Quaternion ConvertDirectionToQuaternionOXZ(UnityEngine.Vector3 direction)
         {
             if (direction.x == 0f && direction.z == 0f) return UnityEngine.Quaternion.identity;
             return UnityEngine.Quaternion.Euler(0f, UnityEngine.Mathf.Atan2(direction.x, direction.z) * UnityEngine.Mathf.Rad2Deg, 0f);

@@ -193,7 +193,7 @@ namespace ArenaMode.CoreGameplay
 
         protected Vector3 GetProjectileOffsetPosition(Vector3 direction, Vector3 offset)
         {
-            return MathHelper.ConvertDirectionToQuaterionOXZ(direction) * offset;
+            return MathHelper.ConvertDirectionToQuaternionOXZ(direction) * offset;
         }
 
         protected void RaiseTakeDamageEvent(TakeDamageData data)

@@ -123,7 +123,7 @@ namespace ArenaMode.CoreGameplay
 
         protected virtual void FaceToTarget()
         {
-            spellOwner.SetRotation(MathHelper.ConvertDirectionToQuaterionOXZ(selectedDirection));
+            spellOwner.SetRotation(MathHelper.ConvertDirectionToQuaternionOXZ(selectedDirection));
             if (selectedTarget != null)
             {
                 (spellOwner as IArenaHero).FaceToEntityForAWhile(selectedTarget, 1);

@@ -68,7 +68,7 @@ namespace ArenaMode.CoreGameplay
         {
             base.TriggerCast();
             var data = AContentProvider.Instance.GetProjectileData(rangeAttackData.projectileId);
-            var rotation = MathHelper.ConvertDirectionToQuaterionOXZ(selectedDirection);
+            var rotation = MathHelper.ConvertDirectionToQuaternionOXZ(selectedDirection);
             var position = SpellOwner.Transform.Position + GetProjectileOffsetPosition(selectedDirection, rangeAttackData.projectileOffset);
             var projectile = AGameController.Instance.CreateProjectile(data.EntityLogicController, position, rotation);
             if (projectile == null) return;

@@ -62,9 +62,9 @@ namespace ArenaMode.CoreGameplay
 
             var copy = type.GetProperties().Where(property => property.CanWrite && typeof(Collider).IsAssignableFrom(property.DeclaringType));
             
-            foreach (var field in copy)
+            foreach (var property in copy)
             {
-                field.SetValue(PropCollider, field.GetValue(collider));
+                property.SetValue(PropCollider, property.GetValue(collider));
             }
         }
     }

@@ -42,7 +42,7 @@ namespace ArenaMode.CoreGameplay
         [TargetRpc]
         private void TargetRpcSyncCollectedPowerUps(NetworkConnection connection, int count)
         {
-            DoShowCollectectPowerUp(count);
+            DoShowCollectedPowerUp(count);
         }
 
         public void CollectPowerUp(PowerUpEntity powerUpEntity)
@@ -76,10 +76,10 @@ namespace ArenaMode.CoreGameplay
         [ObserversRpc]
         private void ClientRpcUpdateCollectedPowerUp(int count)
         {
-            DoShowCollectectPowerUp(count);
+            DoShowCollectedPowerUp(count);
         }
         
-        private void DoShowCollectectPowerUp(int count)
+        private void DoShowCollectedPowerUp(int count)
         {
             Debug.Log("do show collected power up");
             onPowerUpCountChanged?.Invoke(count);

@@ -14,7 +14,7 @@ namespace ArenaMode.CoreGameplay
         private readonly List<Collider> hitCollider = new List<Collider>();
         private readonly List<IArenaEntity> hitEntities = new List<IArenaEntity>();
 
-        private float applyBufftick = 0.05f;
+        private float applyBuffTick = 0.05f;
         private int dashDistanceInterval;
         private float currentBuffTick;
 
@@ -58,7 +58,7 @@ namespace ArenaMode.CoreGameplay
         {
             SpellOwner.SetObjectLayer(foxSkill1Data.dashLayer.LayerIndex);
             SpellOwner.StopMovement();
-            SpellOwner.SetRotation(Helper.Math.MathHelper.ConvertDirectionToQuaterionOXZ(selectedDirection));
+            SpellOwner.SetRotation(Helper.Math.MathHelper.ConvertDirectionToQuaternionOXZ(selectedDirection));
             var endPosition = SpellOwner.Transform.Position + selectedDirection.normalized * foxSkill1Data.CastRange;
             var destination = ValidatePosition(SpellOwner.Transform.Position, endPosition,
                 SpellOwner.EntityCollider.GetBoundaryRadius());
@@ -142,7 +142,7 @@ namespace ArenaMode.CoreGameplay
         private void ApplyBuffHitEntities(float lateDelta)
         {
             currentBuffTick += lateDelta;
-            if (currentBuffTick >= applyBufftick)
+            if (currentBuffTick >= applyBuffTick)
             {
                 if (hitEntities.Count > 0)
                 {

@@ -53,7 +53,7 @@ namespace ArenaMode.CoreGameplay
 
         protected override void ChangeToCasting()
         {
-            SpellOwner.SetRotation(Helper.Math.MathHelper.ConvertDirectionToQuaterionOXZ(selectedDirection));
+            SpellOwner.SetRotation(Helper.Math.MathHelper.ConvertDirectionToQuaternionOXZ(selectedDirection));
             base.ChangeToCasting();
         }
 
@@ -73,7 +73,7 @@ namespace ArenaMode.CoreGameplay
             var direction = spellExecuteData.selectedDirection.normalized;
             var offset = GetProjectileOffsetPosition(direction, foxSkill3Data.bombPositionOffset);
             var position = SpellOwner.Transform.Position + offset;
-            var rotation = Helper.Math.MathHelper.ConvertDirectionToQuaterionOXZ(direction);
+            var rotation = Helper.Math.MathHelper.ConvertDirectionToQuaternionOXZ(direction);
 
             var data = AContentProvider.Instance.GetProjectileData(foxSkill3Data.bombProjectileID);
             var projectile =
