@@ -63,7 +63,7 @@ namespace Arena.Tests
             Assert.Equal(454, attack.CurrentCoolDown);
             scene.Tap(scene.AttackControl);
             StepUntil(() => attack.CurrentState == (int)BaseSpellState.Idle, 20);
-            Assert.Equal(new[] { 102, 104, 101 }, states);
+            Assert.Equal(new[] { (int)BaseSpellState.Casting, (int)BaseSpellState.Cooldown, (int)BaseSpellState.Idle }, states);
             AssertHit(3000 - Hp(Hero(2)), 280);
             Assert.Equal(3600, Hp(Hero(3)));
             Assert.Equal(1f, fox.Transform.FaceDirection.x, 3);
@@ -105,7 +105,7 @@ namespace Arena.Tests
             scene.Tap(scene.SpellControls[0]);
             Wait(2700);
             StepUntil(() => skill.CanCast(), 15);
-            Assert.Equal(new[] { 102, 104, 101 }, states);
+            Assert.Equal(new[] { (int)BaseSpellState.Casting, (int)BaseSpellState.Cooldown, (int)BaseSpellState.Ready }, states);
         }
 
         [Fact]
@@ -120,7 +120,7 @@ namespace Arena.Tests
             Assert.Equal(750, ly.Attributes.CurrentVirtualHP);
             Assert.Equal(1, Vfx("LyShield"));
             StepUntil(() => states.Count == 3, 150);
-            Assert.Equal(new[] { 102, 105, 104 }, states);
+            Assert.Equal(new[] { (int)BaseSpellState.Casting, (int)BaseSpellState.Channeling, (int)BaseSpellState.Cooldown }, states);
             Assert.Equal(0, ly.Attributes.CurrentVirtualHP);
         }
 
@@ -253,13 +253,13 @@ namespace Arena.Tests
             var animator = fox.GetComponent<LevelPropAnimator>().Animator;
             Assert.Equal((true, 1.1f), (animator.GetBool("attack"), animator.GetFloat("attack_speed")));
             AssertHit(1200 - prop.CurrentHP, 280);
-            var parts = prop.EntityCollider;
-            parts.SetColliderSize(new ColliderSize { size = new Vector3(2, 1, 2) });
-            Assert.Equal(1.5f, parts.GetBoundaryRadius(), 3);
-            parts.SetColliderSize(new ColliderSize { radius = 1 });
+            var entityCollider = prop.EntityCollider;
+            entityCollider.SetColliderSize(new ColliderSize { size = new Vector3(2, 1, 2) });
+            Assert.Equal(1.5f, entityCollider.GetBoundaryRadius(), 3);
+            entityCollider.SetColliderSize(new ColliderSize { radius = 1 });
             EngineLoop.Step();
             Assert.Equal(1f, Assert.IsType<SphereCollider>(prop.GetComponents<Collider>().Single()).radius);
-            Assert.IsType<SphereCollider>(parts.ColliderDetector.GetCollider());
+            Assert.IsType<SphereCollider>(entityCollider.ColliderDetector.GetCollider());
             CoreGamePlayEventManager.coreGameplayEventDispatcher.PostEvent(CoreGameplayEventID.EntityTakeDamage, new TakeDamageData(fox, prop, 1000, false, false));
             EngineLoop.Step();
             Assert.Empty(All<LevelCrateProp>());
@@ -289,7 +289,7 @@ namespace Arena.Tests
             Hit(5000);
             events.RemoveListener(CoreGameplayEventID.CharacterDie, died);
             Assert.Equal((1, true), (deaths, ly.IsDead()));
-            scene.GameController.CommandCharacterAttack(1, new AttackInputData(Vector2.zero, 2));
+            scene.GameController.CommandCharacterAttack(1, new AttackInputData(Vector2.zero, (int)AttackInputData.AttackInputStatus.release));
             Assert.Equal((int)BaseSpellState.Idle, ly.GetNormalAttackSpell().CurrentState);
         }
 
@@ -301,13 +301,13 @@ namespace Arena.Tests
             scene.Tap(scene.SpellControls[1]);
             Wait(100);
             scene.Tap(scene.AttackControl);
-            Assert.Equal((104, 102), (fox.Spells[1].CurrentState, attack.CurrentState));
+            Assert.Equal(((int)BaseSpellState.Cooldown, (int)BaseSpellState.Casting), (fox.Spells[1].CurrentState, attack.CurrentState));
             Wait(1000);
             AssertHit(3000 - Hp(Hero(2)), 280);
             scene.Tap(scene.SpellControls[2]);
             Wait(100);
             scene.Tap(scene.AttackControl);
-            Assert.Equal((102, 101), (fox.Spells[2].CurrentState, attack.CurrentState));
+            Assert.Equal(((int)BaseSpellState.Casting, (int)BaseSpellState.Idle), (fox.Spells[2].CurrentState, attack.CurrentState));
         }
     }
 }
